@@ -101,10 +101,10 @@ public class NowCast : MonoBehaviour
                 //JSTに変更
                 if (Convert.ToInt32(dt.ToString("HH")) + 9 >= 24)
                 {
-                    // Adds 9 hours for JST. Past midnight only the day is incremented, e.g. 16:30
-                    // UTC on the 31st gives day "32", hour "1". Month and year are not rolled
+                    // Adds 9 hours for JST. Past midnight the day is taken 9 hours on, e.g. 16:30
+                    // UTC on the 31st gives day "01", hour "1". Month and year are not rolled
                     // over, and the hour loses its leading zero.
-                    NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day = (Convert.ToInt32(dt.ToString("dd")) + 1).ToString();
+                    NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day = dt.AddHours(9).ToString("dd");
                     NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour = (Convert.ToInt32(dt.ToString("HH")) + 9 - 24).ToString();
                 }
                 else

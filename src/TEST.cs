@@ -24,10 +24,10 @@ public class TEST : MonoBehaviour
 
 
         BaseMap = new GameObject[0];
+        i = 0;
         // Find returns only the first active object with that name. Once it is deactivated, the
         // next Find returns another plane or null, and null ends the loop.
         BaseMap = BaseMap.Concat(new GameObject[1] { GameObject.Find("Plane (1)") }).ToArray();
-        // i is a field and is never reset, so a second run starts at a stale index.
         while (BaseMap[i])
         {
 

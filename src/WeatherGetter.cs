@@ -10,7 +10,7 @@ public class WeatherGetter : MonoBehaviour
 {
 
     /// <summary>
-    /// This is not used by the request below, whose URL has the city hard-coded.
+    /// The city whose forecast the request below asks for.
     /// </summary>
     public string CityID = "016010";
 
@@ -66,7 +66,7 @@ public class WeatherGetter : MonoBehaviour
     }
     IEnumerator Get_WeatherInfo()
     {
-        UnityWebRequest webRequest = UnityWebRequest.Get("https://weather.tsukumijima.net/api/forecast?city=016010");
+        UnityWebRequest webRequest = UnityWebRequest.Get("https://weather.tsukumijima.net/api/forecast?city=" + CityID);
         yield return webRequest.SendWebRequest();
         if (webRequest.isHttpError || webRequest.isNetworkError) { Debug.Log(webRequest.error); }
         else
