@@ -57,9 +57,8 @@ public class LoginTests : SceneTest
     [Fact]
     public void SavedPlace_LogsInByItself()
     {
-        SavePlace("130010");
+        StartLoggedIn(() => scene.MainPanel.activeSelf, "130010");
 
-        Assert.True(scene.WaitUntil(() => scene.MainPanel.activeSelf));
         Assert.Equal((914, 375, 7), (nowCast.x, nowCast.y, nowCast.PlaceY));
         Assert.Equal("130010", weatherGetter.CityID);
         Assert.False(scene.LoginPanel.activeSelf);

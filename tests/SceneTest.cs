@@ -63,20 +63,17 @@ public abstract class SceneTest
             + "</source></channel></rss>");
     }
 
-    /// <summary>Saves a place inside the accepted box and a city, as an earlier login did.</summary>
-    protected static void SavePlace(string cityId)
+    /// <summary>
+    /// Saves a place inside the accepted box and a city, as an earlier login did, then starts the
+    /// scene, which logs in from them, and runs it until the condition holds.
+    /// </summary>
+    protected void StartLoggedIn(Func<bool> until, string cityId = "016010")
     {
         PlayerPrefs.SetInt("z", 18);
         PlayerPrefs.SetInt("x", 233998);
         PlayerPrefs.SetInt("y", 96248);
         PlayerPrefs.SetString("CityID", cityId);
         PlayerPrefs.SetInt("LoginAuto", 1);
-    }
-
-    /// <summary>Starts the scene logged in from a saved place and runs it until the condition holds.</summary>
-    protected void StartLoggedIn(Func<bool> until, string cityId = "016010")
-    {
-        SavePlace(cityId);
         Assert.True(scene.WaitUntil(until), "the awaited result did not come in");
     }
 }
