@@ -63,6 +63,7 @@ public class DispersingCast : MonoBehaviour
 
             StartCoroutine(GetTexture());
         }
+        webRequest.Dispose();
     }
 
     IEnumerator GetTexture()
@@ -101,11 +102,10 @@ public class DispersingCast : MonoBehaviour
                 // children as entries, and each child needs a DataInfo, or this throws.
                 DispersingCastMap.transform.GetChild(i).GetChild(0).GetComponent<Renderer>().material.SetTexture("_MainTex", myTexture);
                 DateTime validTime = DateTime.ParseExact(validtime[i], "yyyyMMddHHmmss", null);
-                DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Year = validTime.ToString("yyyy");
-                DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Month = validTime.ToString("MM");             
+                DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Year = validTime.AddHours(9).ToString("yyyy");
+                DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Month = validTime.AddHours(9).ToString("MM");             
                 // Moves the UTC valid time forward 9 hours. For 15:00 UTC, 15+9=24 gives hour 0
-                // and the next day. The month is taken before the shift, so at a month boundary it
-                // can differ from the day.
+                // and the next day. The year and month are taken after the shift too.
                 if ((Convert.ToInt32(validTime.ToString("HH")) + 9) >= 24)
                 {
                     DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day = validTime.AddHours(9).ToString("dd");
@@ -153,6 +153,7 @@ public class DispersingCast : MonoBehaviour
                 // "05日03". MainGUIController then adds "時".
                 WeatherResultTime_Dispersing[i] = DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + "日" + DispersingCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour;
             }
+            www.Dispose();
         }
     }
     string GetSavePath(string folderName)

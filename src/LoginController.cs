@@ -52,19 +52,19 @@ public class LoginController : MonoBehaviour
     IEnumerator LoginDisplayInitializer()
     {
         // A fixed wait so that PrimaryAreaGetter can fill its city list first. If the list loads
-        // later, the dropdown stays empty. Each call, including one from Logout, appends the
-        // options again.
+        // later, the dropdown stays empty. Each call, including one from Logout, replaces the
+        // options after the placeholder.
         yield return new WaitForSecondsRealtime(2.9f);
+        CityName.options.RemoveRange(1, CityName.options.Count - 1);
         CityName.AddOptions(new List<string>(primaryAreaGetter.CityName));
     }
 
     public void OnValidateButtonPressed()
     {
-        // Convert.ToInt32 throws on text that is not a number. An empty field gives 0 and then
-        // fails the range check.
-        z = Convert.ToInt32(InputFieldZ.text);
-        x = Convert.ToInt32(InputFieldX.text);
-        y = Convert.ToInt32(InputFieldY.text);
+        // An empty field or text that is not a number gives 0 and then fails the range check.
+        int.TryParse(InputFieldZ.text, out z);
+        int.TryParse(InputFieldX.text, out x);
+        int.TryParse(InputFieldY.text, out y);
 
         if (XYZChecker(z, x, y))
         {

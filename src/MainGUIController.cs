@@ -108,9 +108,8 @@ public class MainGUIController : MonoBehaviour
     }
     IEnumerator AutoUpdator()
     {
-        // Real-time waits keep working when Time.timeScale changes. The 60 s wait is measured from
-        // the end of each loop, so the minute checked can drift and occasionally skip a matching
-        // minute.
+        // Real-time waits keep working when Time.timeScale changes. The first wait is 60 s; each
+        // later one ends at the start of the next minute, so no minute is skipped.
         WaitForSecondsRealtime WaitSec= new WaitForSecondsRealtime(60);
         while(true)
         {            
@@ -138,6 +137,7 @@ public class MainGUIController : MonoBehaviour
                 StartCoroutine(DataGetter());
             }
             Debug.Log("AutoUpdator");
+            WaitSec.waitTime = 60 - time.Second;
         }
     }
 }

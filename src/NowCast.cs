@@ -24,15 +24,15 @@ public class NowCast : MonoBehaviour
     [ContextMenu("NowCast")] void Start()
     {
         StartCoroutine(Get_NowCastInfo());
-        // The arrays are sized from the default NowCastArraySize of 12; GetTexture later resets
-        // that size to the frame count, so a feed with more than 12 frames overruns these arrays.
+        // The arrays are sized from the default NowCastArraySize of 12 until the first fetch;
+        // GetTexture sizes them again to the frame count of each feed.
         basetime = new string[NowCastArraySize];
         validtime = new string[NowCastArraySize];
         elements = new string[NowCastArraySize];
         WeatherResult_NowCast = new string[NowCastArraySize];
         WeatherResultTime_NowCast = new string[NowCastArraySize];
         // Starts with one empty sentence slot, because GetTexture treats an empty last slot as "no
-        // rain period open yet".
+        // rain period open yet". Each fetch starts again from one empty slot.
         ResultSentence_NowCast = new string[1];
         ResultSentence_NowCast[0] = "";
     }
@@ -54,13 +54,21 @@ public class NowCast : MonoBehaviour
 
             StartCoroutine(GetTexture());
         }
+        webRequest.Dispose();
 
     }
 
     IEnumerator GetTexture()
     {
-        // Only the loop bound changes here; the arrays keep the length they were given in Start.
+        // The arrays are made again at the frame count, and the sentences start from one empty slot.
         NowCastArraySize = jsonData.Count;
+        basetime = new string[NowCastArraySize];
+        validtime = new string[NowCastArraySize];
+        elements = new string[NowCastArraySize];
+        WeatherResult_NowCast = new string[NowCastArraySize];
+        WeatherResultTime_NowCast = new string[NowCastArraySize];
+        ResultSentence_NowCast = new string[1];
+        ResultSentence_NowCast[0] = "";
 
         for (int i = 0; i < NowCastArraySize; i++)
         {
@@ -95,15 +103,15 @@ public class NowCast : MonoBehaviour
                 dt = DateTime.ParseExact(validtime[i], "yyyyMMddHHmmss", null);
 
 
-                NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Year = dt.ToString("yyyy");
-                NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Month = dt.ToString("MM");
+                NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Year = dt.AddHours(9).ToString("yyyy");
+                NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Month = dt.AddHours(9).ToString("MM");
 
                 //JSTに変更
                 if (Convert.ToInt32(dt.ToString("HH")) + 9 >= 24)
                 {
-                    // Adds 9 hours for JST. Past midnight the day is taken 9 hours on, e.g. 16:30
-                    // UTC on the 31st gives day "01", hour "1". Month and year are not rolled
-                    // over, and the hour loses its leading zero.
+                    // Adds 9 hours for JST. Past midnight the day, month and year are taken 9 hours
+                    // on, e.g. 16:30 UTC on 31 December gives 1 January, hour "1" (DataFormat pads
+                    // it to "01").
                     NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day = dt.AddHours(9).ToString("dd");
                     NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour = (Convert.ToInt32(dt.ToString("HH")) + 9 - 24).ToString();
                 }
@@ -175,22 +183,19 @@ public class NowCast : MonoBehaviour
                     if (ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] == "")
                     {
                         // Stamp is MM + day + hour + mm with no separators, e.g. month 06, day 14,
-                        // hour 9, minute 30 gives "0614930".
-                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = "Rain From " + dt.ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
+                        // hour 9, minute 30 gives "06140930"; DataFormat has padded day and hour.
+                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = "Rain From " + dt.AddHours(9).ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
                     }
                     else if (ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].StartsWith("Rain From") && !ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].Contains("To"))
                     {
-                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] + " To " + dt.ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
+                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] + " To " + dt.AddHours(9).ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
                     }
                     else if (ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].StartsWith("Rain From") && ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].Contains("To"))
                     {
 
-                        // Cuts 8 characters off the end of the previous end stamp before appending
-                        // the new one. This keeps " To " only when that stamp was 8 characters
-                        // long; a 7-character stamp (single-digit hour) also takes one character
-                        // of " To ".
+                        // Cuts the previous 8-character end stamp before appending the new one.
                         ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].Remove(ResultSentence_NowCast[ResultSentence_NowCast.Length - 1].Length - 8);
-                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] + dt.ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
+                        ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] = ResultSentence_NowCast[ResultSentence_NowCast.Length - 1] + dt.AddHours(9).ToString("MM") + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day + NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour + dt.ToString("mm");
                     }
                 }
                 else
@@ -212,6 +217,7 @@ public class NowCast : MonoBehaviour
 
 
             }
+            www.Dispose();
         }
         // Counts "0" over the whole result array, including slots left null when a tile download
         // failed.
@@ -297,7 +303,6 @@ public static class TextureExt
 
         // The active RenderTexture is saved and put back, so other rendering is left unchanged.
         var preRT = RenderTexture.active;
-        // tmpRT is never released, so each call leaves a RenderTexture allocated.
         var tmpRT = new RenderTexture(width, height, 32);
         Graphics.Blit(self, tmpRT); // テクスチャの内容を転送
         RenderTexture.active = tmpRT;
@@ -307,6 +312,7 @@ public static class TextureExt
         t2d.Apply();
 
         RenderTexture.active = preRT;
+        tmpRT.Release();
 
         return t2d;
     }

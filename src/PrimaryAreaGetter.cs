@@ -54,6 +54,7 @@ public class PrimaryAreaGetter : MonoBehaviour
             //XMLファイルをこのツール内にダウンロードするコード
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "primary_area"), webRequest.downloadHandler.data);
         }
+        webRequest.Dispose();
     }
 
     //XMLファイルのアクセス。XMLファイルを選択する。

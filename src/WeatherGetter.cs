@@ -112,19 +112,50 @@ public class WeatherGetter : MonoBehaviour
             // 30.
             ChanceOfRainToday = new int[] { ChanceOfRainToday00_06, ChanceOfRainToday06_12 , ChanceOfRainToday12_18 , ChanceOfRainToday18_24 }.Max();
 
-            // Tomorrow and later are not wrapped, so a bad value here throws and stops the
-            // coroutine, leaving the remaining fields unset.
-            ChanceOfRainTomorrow00_06 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T00_06"]).Replace("%", ""));
-            ChanceOfRainTomorrow06_12 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T06_12"]).Replace("%", ""));
-            ChanceOfRainTomorrow12_18 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T12_18"]).Replace("%", ""));
-            ChanceOfRainTomorrow18_24 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T18_24"]).Replace("%", ""));
+            // Tomorrow and later take a value that is not a number, such as "--%", as 0 too.
+            try
+            {
+                ChanceOfRainTomorrow00_06 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T00_06"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainTomorrow00_06 = 0; }
+            try
+            {
+                ChanceOfRainTomorrow06_12 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T06_12"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainTomorrow06_12 = 0; }
+            try
+            {
+                ChanceOfRainTomorrow12_18 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T12_18"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainTomorrow12_18 = 0; }
+            try
+            {
+                ChanceOfRainTomorrow18_24 = Convert.ToInt32(((string)jsonData["forecasts"][1]["chanceOfRain"]["T18_24"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainTomorrow18_24 = 0; }
 
             ChanceOfRainTomorrow = new int[] { ChanceOfRainTomorrow00_06, ChanceOfRainTomorrow06_12, ChanceOfRainTomorrow12_18, ChanceOfRainTomorrow18_24 }.Max();
 
-            ChanceOfRainDayAfterTomorrow00_06 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T00_06"]).Replace("%", ""));
-            ChanceOfRainDayAfterTomorrow06_12 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T06_12"]).Replace("%", ""));
-            ChanceOfRainDayAfterTomorrow12_18 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T12_18"]).Replace("%", ""));
-            ChanceOfRainDayAfterTomorrow18_24 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T18_24"]).Replace("%", ""));
+            try
+            {
+                ChanceOfRainDayAfterTomorrow00_06 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T00_06"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainDayAfterTomorrow00_06 = 0; }
+            try
+            {
+                ChanceOfRainDayAfterTomorrow06_12 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T06_12"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainDayAfterTomorrow06_12 = 0; }
+            try
+            {
+                ChanceOfRainDayAfterTomorrow12_18 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T12_18"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainDayAfterTomorrow12_18 = 0; }
+            try
+            {
+                ChanceOfRainDayAfterTomorrow18_24 = Convert.ToInt32(((string)jsonData["forecasts"][2]["chanceOfRain"]["T18_24"]).Replace("%", ""));
+            }
+            catch { ChanceOfRainDayAfterTomorrow18_24 = 0; }
 
             ChanceOfRainDayAfterTomorrow = new int[] { ChanceOfRainDayAfterTomorrow00_06, ChanceOfRainDayAfterTomorrow06_12, ChanceOfRainDayAfterTomorrow12_18, ChanceOfRainDayAfterTomorrow18_24 }.Max();
 
@@ -169,5 +200,6 @@ public class WeatherGetter : MonoBehaviour
             catch (Exception e) { Debug.LogWarning("最低温度→エラー" + e); }
 
         }
+        webRequest.Dispose();
     }
 }

@@ -76,15 +76,19 @@ public class LoginTests : SceneTest
     }
 
     [Fact]
-    public void Logout_BringsLoginPanelBack()
+    public void Logout_BringsLoginPanelBack_WithTheSameCities()
     {
-        StartLoggedIn(() => scene.MainPanel.activeSelf);
+        StartLoggedIn(() => scene.MainPanel.activeSelf && scene.CityName.options.Count > 1);
+        int cities = scene.CityName.options.Count;
 
         scene.Logout();
 
         Assert.True(scene.LoginPanel.activeSelf);
         Assert.False(scene.MainPanel.activeSelf || scene.Script.activeSelf);
         Assert.Equal(0, scene.ScriptLoginController.GetComponent<LoginController>().LoginAuto);
+        // The login screen fills the city list again after 2.9 s.
+        scene.Wait(3.5f);
+        Assert.Equal(cities, scene.CityName.options.Count);
     }
 }
 
@@ -114,15 +118,16 @@ public class NowCastTests : SceneTest
     [Fact]
     public void TimesInJapanTime_PastMidnightAtMonthEnd()
     {
-        WriteData(nowc: new[] { Frame("20261231153000", null), Frame("20261231143000", null) });
+        WriteData(nowc: new[] { Frame("20261231153000", "#ff2800"), Frame("20261231143000", "#ff2800") });
 
         StartLoggedIn(() => nowCast.WeatherResult_NowCast?[1] != null);
 
         var first = scene.NowCastMap.transform.GetChild(0).GetComponent<DataInfo>();
         var second = scene.NowCastMap.transform.GetChild(1).GetComponent<DataInfo>();
-        Assert.Equal(("31", "23"), (first.validTime_Day, first.validTime_Hour));
-        Assert.Equal(("01", "00"), (second.validTime_Day, second.validTime_Hour));
+        Assert.Equal(("2026", "12", "31", "23"), (first.validTime_Year, first.validTime_Month, first.validTime_Day, first.validTime_Hour));
+        Assert.Equal(("2027", "01", "01", "00"), (second.validTime_Year, second.validTime_Month, second.validTime_Day, second.validTime_Hour));
         Assert.Equal(new[] { "23時30分", "00時30分" }, nowCast.WeatherResultTime_NowCast.Take(2));
+        Assert.Equal(new[] { "Rain From 12312330 To 01010030" }, nowCast.ResultSentence_NowCast);
     }
 
     /// <summary>Frames five minutes apart from 12:00 in Japan time: R rain, 0 dry, ? an unknown colour.</summary>
@@ -138,6 +143,30 @@ public class NowCastTests : SceneTest
         StartLoggedIn(() => nowCast.WeatherResult_NowCast?[colors.Length - 1] != null);
 
         Assert.Equal(sentences.Split('|'), nowCast.ResultSentence_NowCast);
+    }
+
+    /// <summary>A fetch whose only tile is missing, then thirteen dry frames, then one rain frame.</summary>
+    [Fact]
+    public void EachFetchStartsAfresh_WhateverTheFrameCount()
+    {
+        WriteData(nowc: new[] { "{\"basetime\":\"20261213030000\",\"validtime\":\"20261213030000\",\"elements\":[\"hrpns\"]}" });
+        StartLoggedIn(() => nowCast.ResultSentence_NowCast?.Length == 0);
+        // The map needs a thirteenth tile for the longer feed.
+        var tile = new GameObject("Tile (12)");
+        tile.transform.SetParent(scene.NowCastMap.transform);
+        tile.AddComponent<DataInfo>();
+        var plane = new GameObject("Plane");
+        plane.transform.SetParent(tile.transform);
+        plane.AddComponent<Renderer>();
+
+        WriteData(nowc: Enumerable.Range(0, 13).Select(i => Frame(new System.DateTime(2026, 12, 13, 3, 0, 0).AddMinutes(5 * i).ToString("yyyyMMddHHmmss"), null)).Reverse().ToArray());
+        nowCast.GetNowCastInfo();
+        Assert.True(scene.WaitUntil(() => nowCast.ResultSentence_NowCast.SequenceEqual(new[] { "1時間以内に雨が降ることはありません" })));
+        Assert.Equal(13, nowCast.WeatherResult_NowCast.Count(value => value == "0"));
+
+        WriteData(nowc: new[] { Frame("20261213030000", "#ff2800") });
+        nowCast.GetNowCastInfo();
+        Assert.True(scene.WaitUntil(() => nowCast.ResultSentence_NowCast.SequenceEqual(new[] { "Rain From 12131200" })));
     }
 
     [Fact]
@@ -187,7 +216,7 @@ public class ForecastAndScreenTests : SceneTest
     private static readonly string Forecasts = "\"016010\":[" + string.Join(",", Day("2026-12-13", "今日", "雪", "--%,--%,--%,--%", "1", "-3"),
         Day("2026-12-14", "明日", "雪", "0%,0%,0%,0%", "1", "-3"), Day("2026-12-15", "明後日", "雪", "0%,0%,0%,0%", "1", "-3")) + "],"
         + "\"130010\":[" + string.Join(",", Day("2026-12-13", "今日", "晴れ", "--%,10%,30%,20%", "14", null),
-        Day("2026-12-14", "明日", "晴時々曇", "10%,50%,40%,0%", "13", "5"), Day("2026-12-15", "明後日", "曇り", "0%,0%,20%,10%", "11", "6")) + "]";
+        Day("2026-12-14", "明日", "晴時々曇", "--%,50%,40%,0%", "13", "5"), Day("2026-12-15", "明後日", "曇り", "0%,0%,20%,10%", "11", "6")) + "]";
 
     [Fact]
     public void ThreeDayForecastOfTheChosenCity()

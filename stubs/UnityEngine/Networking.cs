@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
         public string url;
@@ -59,6 +59,12 @@ namespace UnityEngine.Networking
                 operation.isDone = true;
             });
             return operation;
+        }
+
+        /// <summary>Frees the downloaded data.</summary>
+        public void Dispose()
+        {
+            downloadHandler.data = null;
         }
     }
 

@@ -154,6 +154,12 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) : base(width, height)
         {
         }
+
+        /// <summary>Frees the pixels.</summary>
+        public void Release()
+        {
+            pixels = null;
+        }
     }
 
     public static class Graphics
