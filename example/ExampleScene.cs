@@ -101,11 +101,17 @@ public class ExampleScene
         var map = Root(name);
         for (int i = 0; i < size; i++)
         {
-            var tile = Child(map, "Tile (" + i + ")");
-            tile.AddComponent<DataInfo>();
-            Child(tile, "Plane").AddComponent<Renderer>();
+            AddTile(map);
         }
         return map;
+    }
+
+    /// <summary>Adds a tile to a map: a DataInfo, and a plane that shows the tile's texture.</summary>
+    public static void AddTile(GameObject map)
+    {
+        var tile = Child(map, "Tile (" + map.transform.childCount + ")");
+        tile.AddComponent<DataInfo>();
+        Child(tile, "Plane").AddComponent<Renderer>();
     }
 
     /// <summary>Sets [SerializeField] fields by name, as loading a scene does.</summary>

@@ -149,15 +149,10 @@ public class NowCastTests : SceneTest
     [Fact]
     public void EachFetchStartsAfresh_WhateverTheFrameCount()
     {
-        WriteData(nowc: new[] { "{\"basetime\":\"20261213030000\",\"validtime\":\"20261213030000\",\"elements\":[\"hrpns\"]}" });
+        WriteData(nowc: new[] { FrameWithoutTiles("20261213030000") });
         StartLoggedIn(() => nowCast.ResultSentence_NowCast?.Length == 0);
         // The map needs a thirteenth tile for the longer feed.
-        var tile = new GameObject("Tile (12)");
-        tile.transform.SetParent(scene.NowCastMap.transform);
-        tile.AddComponent<DataInfo>();
-        var plane = new GameObject("Plane");
-        plane.transform.SetParent(tile.transform);
-        plane.AddComponent<Renderer>();
+        ExampleScene.AddTile(scene.NowCastMap);
 
         WriteData(nowc: Enumerable.Range(0, 13).Select(i => Frame(new System.DateTime(2026, 12, 13, 3, 0, 0).AddMinutes(5 * i).ToString("yyyyMMddHHmmss"), null)).Reverse().ToArray());
         nowCast.GetNowCastInfo();
@@ -172,7 +167,7 @@ public class NowCastTests : SceneTest
     [Fact]
     public void FrameWithMissingTileIsLeftOut()
     {
-        WriteData(nowc: new[] { Frame("20261213030500", "#ff2800"), "{\"basetime\":\"20261213030000\",\"validtime\":\"20261213030000\",\"elements\":[\"hrpns\"]}" });
+        WriteData(nowc: new[] { Frame("20261213030500", "#ff2800"), FrameWithoutTiles("20261213030000") });
 
         StartLoggedIn(() => nowCast.WeatherResult_NowCast?[1] != null);
 

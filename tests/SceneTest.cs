@@ -51,6 +51,12 @@ public abstract class SceneTest
         return "{\"basetime\":\"" + validtime + "\",\"validtime\":\"" + validtime + "\",\"elements\":[\"hrpns\",\"wm\"],\"areas\":[" + area + "]}";
     }
 
+    /// <summary>A frame whose tiles the data lacks, so their downloads fail.</summary>
+    protected static string FrameWithoutTiles(string validtime)
+    {
+        return "{\"basetime\":\"" + validtime + "\",\"validtime\":\"" + validtime + "\",\"elements\":[\"hrpns\"]}";
+    }
+
     /// <summary>Writes the server's data: frames (newest first), forecasts by city and the area list.</summary>
     protected static void WriteData(string[] nowc = null, string[] wdist = null, string forecasts = "", params string[] cities)
     {

@@ -128,20 +128,13 @@ public static class WeatherServer
         foreach (var area in areas)
         {
             string color = (string)area["color"];
+            var rgba = new byte[] { Convert.ToByte(color.Substring(1, 2), 16), Convert.ToByte(color.Substring(3, 2), 16), Convert.ToByte(color.Substring(5, 2), 16), 255 };
             int x0 = (int)area["x0"] - x * 256, x1 = (int)area["x1"] - x * 256, y0 = (int)area["y0"] - y * 256, y1 = (int)area["y1"] - y * 256;
-            for (int py = 0; py < 256; py++)
+            for (int py = Math.Max(y0, 0); py <= Math.Min(y1, 255); py++)
             {
-                for (int px = 0; px < 256; px++)
+                for (int px = Math.Max(x0, 0); px <= Math.Min(x1, 255); px++)
                 {
-                    if (x0 <= px && px <= x1 && y0 <= py && py <= y1)
-                    {
-                        int i = (py * 256 + px) * 4;
-                        for (int c = 0; c < 3; c++)
-                        {
-                            pixels[i + c] = Convert.ToByte(color.Substring(1 + c * 2, 2), 16);
-                        }
-                        pixels[i + 3] = 255;
-                    }
+                    Array.Copy(rgba, 0, pixels, (py * 256 + px) * 4, 4);
                 }
             }
         }
