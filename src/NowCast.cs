@@ -118,7 +118,7 @@ public class NowCast : MonoBehaviour
                 else
                 {
                     NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Day = dt.ToString("dd");
-                    NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour = (Convert.ToInt32(dt.ToString("HH")) + 9).ToString(); ;
+                    NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Hour = (Convert.ToInt32(dt.ToString("HH")) + 9).ToString();
                 }
                 NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Minute = dt.ToString("mm");
                 NowCastMap.transform.GetChild(i).GetComponent<DataInfo>().validTime_Second = dt.ToString("ss");
@@ -128,7 +128,7 @@ public class NowCast : MonoBehaviour
 
                 // Exact colour match on one pixel at (PlaceX, PlaceY). Each branch reads the pixel
                 // again, and the first match wins.
-                if (tex.GetPixel(PlaceX, PlaceY) == Cyan)
+                if (tex.GetPixel(PlaceX, PlaceY) == Purple)
                 {
                     WeatherResult_NowCast[i] = "80+";
                 }
@@ -255,7 +255,7 @@ public class NowCast : MonoBehaviour
     /// Rain legend colours. They must match the tile PNG exactly; Color32 values are compared after
     /// conversion to float Color.
     /// </summary>
-    private static Color Cyan = new Color32(180, 0,104,255);
+    private static Color Purple = new Color32(180, 0,104,255);
     private static Color Red = new Color32(255, 40, 0, 255);
     private static Color Orange = new Color32(255, 153, 0, 255);
     private static Color Yellow = new Color32(250, 245, 0, 255);
