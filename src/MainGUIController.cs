@@ -116,7 +116,6 @@ public class MainGUIController : MonoBehaviour
             yield return WaitSec;
             DateTime time = System.DateTime.Now;
             int minute= Convert.ToInt32(time.ToString("mm"));
-            int hour = Convert.ToInt32(time.ToString("HH"));
             // Checked once a minute. Nowcast runs at minutes 4, 9, 14 and so on, which is one
             // minute before each 5-minute UI refresh. The 24-hour forecast runs at minutes 0 and
             // 30, and the 72-hour forecast at minute 0.
