@@ -29,7 +29,7 @@ public class LoginController : MonoBehaviour
         ComponentInitializer();
         // Must run before the auto check, so that the saved inputs and CityID are in place when
         // validation runs without the user.
-        DataAsync();
+        PlaceDataLoad();
         if (LoginAuto == 1)
         {
             OnValidateButtonPressed();
@@ -197,7 +197,7 @@ public class LoginController : MonoBehaviour
         PlayerPrefs.SetString("CityID", CityID);
         PlayerPrefs.SetInt("LoginAuto", LoginAuto);
     }
-    void DataAsync()
+    void PlaceDataLoad()
     {
         if (PlayerPrefs.HasKey("LoginAuto"))
         {
